@@ -431,9 +431,8 @@ namespace Fences
                     }
                 }
                 int iterations = visibleCount / 3;
-                // The remainder is taken from the total item count, not visibleCount, so hidden
-                // items can add an extra row.
-                if (fence.Items.Length % 3 > 0) iterations++;
+                // The remainder is taken from visibleCount too, so hidden items add no row.
+                if (visibleCount % 3 > 0) iterations++;
                 int height = iterations * (FenceForm.ItemHeight + FenceForm.ItemsTopMargin);
                 // E.g. a working height of 1040 gives (1040 - 20) / 2 = 510 as the cap.
                 if (height > (Screen.PrimaryScreen.WorkingArea.Height - (2 * margin)) / 2)

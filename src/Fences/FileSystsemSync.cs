@@ -471,10 +471,10 @@ namespace Fences
                             if (deleted.ContainsKey(di))
                             {
                                 // Only the last path segment is compared. e.Name "Docs\a.txt"
-                                // gives "a.txt"; with no backslash, LastIndexOf is -1 and the
+                                // gives "a.txt"; with no separator, LastIndexOf is -1 and the
                                 // whole name is used. A same-named file anywhere on the drive
                                 // therefore counts as the move target.
-                                if (deleted[di].Name == e.Name.Substring(e.Name.LastIndexOf("\\") + 1))
+                                if (deleted[di].Name == e.Name.Substring(e.Name.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1))
                                 {
                                     List<FenceItem> fenceItems = GetByPath(deleted[di].Path);
                                     if (fenceItems != null && fenceItems.Count > 0)
@@ -600,7 +600,7 @@ namespace Fences
                         deleted.Add(di.Key, di);
                     }
                     deleted[key].DateTime = DateTime.Now;
-                    deleted[key].Name = e.Name.Substring(e.Name.LastIndexOf("\\") + 1);
+                    deleted[key].Name = e.Name.Substring(e.Name.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                     deleted[key].Path = e.FullPath;
                     deleted[key].Delete();
                 }
@@ -657,14 +657,14 @@ namespace Fences
         }
 
         /// <summary>
-        /// Only None and Directory items are tracked. Items are grouped by upper-cased path, so
+        /// Only File and Directory items are tracked. Items are grouped by upper-cased path, so
         /// several FenceItems can share one source path.
         /// </summary>
         public void AddFenceItem(FenceItem item)
         {
             try
             {
-                if (item != null && (item.Type == FenceItemType.None || item.Type == FenceItemType.Directory) && !string.IsNullOrEmpty(item.Path))
+                if (item != null && (item.Type == FenceItemType.File || item.Type == FenceItemType.Directory) && !string.IsNullOrEmpty(item.Path))
                 {
                     string key = item.Path.ToUpper();
                     if (key != null)
@@ -706,7 +706,7 @@ namespace Fences
             try
             {
                 if (item != null && !string.IsNullOrEmpty(item.Path)
-                    && (item.Type == FenceItemType.None || item.Type == FenceItemType.Directory))
+                    && (item.Type == FenceItemType.File || item.Type == FenceItemType.Directory))
                 {
                     string key = item.Path.ToUpper();
                     if (items.ContainsKey(key))

@@ -428,7 +428,6 @@ namespace Fences
         public static void EnableHideIconsOnStartup(bool enable)
         {
             RegistryUtils.SetValue("HideIconsOnStartup", enable ? "1" : "0");
-            global::AutoProxy.AutoProxyManager.Instance.Enabled = enable;
         }
         #endregion
 	}

@@ -722,6 +722,21 @@ namespace Fences
         {
             OnSetTitleColor();
         }
+        /// <summary>
+        /// The title text colour is previewed while it is chosen and put back on Cancel.
+        /// </summary>
+        private void headerSettingsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            Color prevColor = titleForeColor;
+            HeaderSettingsForm headerSettingsForm = new HeaderSettingsForm();
+            headerSettingsForm.TextColor = prevColor;
+            headerSettingsForm.ColorChanged += this.headerSettingsForm_ColorChanged;
+            if (headerSettingsForm.ShowDialog() != DialogResult.OK)
+            {
+                titleForeColor = prevColor;
+                PaintWindow();
+            }
+        }
         private void colorChooser_ColorChanged(object sender, Color c)
         {
             ColorChooser cc = sender as ColorChooser;
@@ -2141,6 +2156,10 @@ namespace Fences
         private System.Windows.Forms.Timer tmrToolTipDelay;
         private System.Windows.Forms.Timer tmrSizeChangeCompleted;
         private System.Windows.Forms.Timer timerPaging;
+        private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
+        private System.Windows.Forms.ToolStripMenuItem backColorToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem titleColorToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem headerSettingsToolStripMenuItem;
 
         /// <summary>
         /// Required designer variable.
@@ -2177,6 +2196,11 @@ namespace Fences
             this.tmrToolTipDelay = new System.Windows.Forms.Timer(this.components);
             this.tmrSizeChangeCompleted = new System.Windows.Forms.Timer(this.components);
             this.timerPaging = new System.Windows.Forms.Timer(this.components);
+            this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.backColorToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.titleColorToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.headerSettingsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.contextMenuStrip1.SuspendLayout();
             this.SuspendLayout();
             // 
             // tmrCollapseDelay
@@ -2229,17 +2253,49 @@ namespace Fences
             this.timerPaging.Interval = 5;
             this.timerPaging.Tick += new System.EventHandler(this.timerPaging_Tick);
             // 
+            // contextMenuStrip1
+            // 
+            this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.backColorToolStripMenuItem,
+            this.titleColorToolStripMenuItem,
+            this.headerSettingsToolStripMenuItem});
+            this.contextMenuStrip1.Name = "contextMenuStrip1";
+            this.contextMenuStrip1.Size = new System.Drawing.Size(160, 70);
+            // 
+            // backColorToolStripMenuItem
+            // 
+            this.backColorToolStripMenuItem.Name = "backColorToolStripMenuItem";
+            this.backColorToolStripMenuItem.Size = new System.Drawing.Size(159, 22);
+            this.backColorToolStripMenuItem.Text = "Back color...";
+            this.backColorToolStripMenuItem.Click += new System.EventHandler(this.backColorToolStripMenuItem_Click);
+            // 
+            // titleColorToolStripMenuItem
+            // 
+            this.titleColorToolStripMenuItem.Name = "titleColorToolStripMenuItem";
+            this.titleColorToolStripMenuItem.Size = new System.Drawing.Size(159, 22);
+            this.titleColorToolStripMenuItem.Text = "Title color...";
+            this.titleColorToolStripMenuItem.Click += new System.EventHandler(this.titleColorToolStripMenuItem_Click);
+            // 
+            // headerSettingsToolStripMenuItem
+            // 
+            this.headerSettingsToolStripMenuItem.Name = "headerSettingsToolStripMenuItem";
+            this.headerSettingsToolStripMenuItem.Size = new System.Drawing.Size(159, 22);
+            this.headerSettingsToolStripMenuItem.Text = "Header settings...";
+            this.headerSettingsToolStripMenuItem.Click += new System.EventHandler(this.headerSettingsToolStripMenuItem_Click);
+            // 
             // TransparentForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(284, 261);
+            this.ContextMenuStrip = this.contextMenuStrip1;
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.Name = "TransparentForm";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.Text = "TransparentForm";
             this.Load += new System.EventHandler(this.TransparentForm_Load);
+            this.contextMenuStrip1.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }

@@ -83,7 +83,8 @@ namespace Fences
         private Fences.WSUpdater.UpdaterWS ws = null;
         /// <summary>
         /// The service proxy is created on first use and reused afterwards. The getter takes no
-        /// lock, so two threads reaching it at once can each build a proxy.
+        /// lock, so two threads reaching it at once can each build a proxy. The address is the
+        /// UpdaterWSUrl setting of the program's .config when there is one.
         /// </summary>
         internal Fences.WSUpdater.UpdaterWS WS
         {
@@ -92,7 +93,7 @@ namespace Fences
                 if (ws == null)
                 {
                     Fences.WSUpdater.UpdaterWS w = new Fences.WSUpdater.UpdaterWS();
-                    w.Url = "https://updates.example/Services/UpdaterWS.asmx";
+                    w.Url = System.Configuration.ConfigurationManager.AppSettings["UpdaterWSUrl"] ?? "https://updates.example/Services/UpdaterWS.asmx";
 
                     ws = w;
                 }

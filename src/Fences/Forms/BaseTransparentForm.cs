@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 
 using Fences.Win32;
-using Fences.ControlExtension;
 using Fences.Win32Helper;
 
 namespace Fences.Forms

@@ -1,5 +1,3 @@
-using Fences.Ulils;
-using Fences.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +14,16 @@ namespace Fences.Objects {
     public class Fences : BaseSerializableObject<Fences>, IFenceColors {
 
         public event EventHandler ArrangeTypeChanged;
+
+        /// <summary>
+        /// New settings start with the default colours; a loaded file replaces them.
+        /// </summary>
+        public Fences() {
+            this.TitleDefaultBackColor = Constants.DEFAULT_FENCE_TITLEBAR_BACK_COLOR;
+            this.TitleDefaultForeColor = Constants.DEFAULT_FENCE_TITLEBAR_FORE_COLOR;
+            this.FenceDefaultForeColor = Constants.DEFAULT_FENCE_FORE_COLOR;
+            this.FenceDefaultBackColor = Constants.DEFAULT_FENCE_BACK_COLOR;
+        }
 
         /// <summary>
         /// A throwing handler is logged and not rethrown, so setting the arrange type, including

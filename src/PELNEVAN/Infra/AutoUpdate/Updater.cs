@@ -144,8 +144,8 @@ namespace PELNEVAN.Infra.AutoUpdate
             {
                 foreach (FileInfo fi in files)
                 {
-                    string destFilepath = fi.FullName.ToLower().Replace(sourceBasePath.ToLower(), "");
-                    if (destFilepath.StartsWith("\\")) destFilepath = destFilepath.Substring(1);
+                    string destFilepath = fi.FullName.Replace(sourceBasePath, "");
+                    if (destFilepath.StartsWith(Path.DirectorySeparatorChar.ToString())) destFilepath = destFilepath.Substring(1);
                     destFilepath = Path.Combine(dirPath, destFilepath);
                     if (this.CopyFile(fi.FullName, destFilepath, true, true))
                     {
@@ -257,7 +257,7 @@ namespace PELNEVAN.Infra.AutoUpdate
             foreach (FileInfo fi in filesToBackup)
             {
                 string destPath = fi.FullName.Replace(this.dirPath, "");
-                if (destPath.StartsWith("\\")) destPath = destPath.Substring(1);
+                if (destPath.StartsWith(Path.DirectorySeparatorChar.ToString())) destPath = destPath.Substring(1);
                 destPath = Path.Combine(backupDirPath, destPath);
                 CopyFile(fi.FullName, destPath, false, false);
             }

@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace Fences.Objects
+{
+    public interface ISize
+    {
+        Size Size { get; }
+    }
+}

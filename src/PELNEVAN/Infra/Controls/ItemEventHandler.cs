@@ -1,0 +1,4 @@
+namespace PELNEVAN.Infra.Controls
+{
+    public delegate void ItemEventHandler<T>(object sender, T item);
+}
