@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Xml;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 
@@ -156,13 +158,19 @@ namespace Fences
             return null;
         }
 
+        /// <summary>
+        /// The XML says it is UTF-8, the encoding File.WriteAllText saves it in.
+        /// </summary>
         public static string SerializeObjectToString(object obj)
         {
             XmlSerializer serializer = new XmlSerializer(obj.GetType());
-            using (StringWriter writer = new StringWriter())
+            using (MemoryStream stream = new MemoryStream())
             {
-                serializer.Serialize(writer, obj);
-                return writer.ToString();
+                using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings() { Encoding = new UTF8Encoding(false), Indent = true }))
+                {
+                    serializer.Serialize(writer, obj);
+                }
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 

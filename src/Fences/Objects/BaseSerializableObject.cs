@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 using System.Xml.Serialization;
 
 namespace Fences.Objects
@@ -29,12 +28,11 @@ namespace Fences.Objects
         }
 
         /// <summary>
-        /// The file is written through GetString, so a subclass's clean-up before saving applies,
-        /// in UTF-16 as the XML declaration of the string says.
+        /// The file is written through GetString, so a subclass's clean-up before saving applies.
         /// </summary>
         public void SetToFile(string path)
         {
-            File.WriteAllText(path, GetString(), Encoding.Unicode);
+            File.WriteAllText(path, GetString());
         }
     }
 }
