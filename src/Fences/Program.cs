@@ -22,6 +22,10 @@ namespace Fences
         /// </summary>
         internal static List<FenceForm> FenceForms = new List<FenceForm>();
 
+        /// <summary>
+        /// The file sync reports from its watcher and timer threads, and the update check from a
+        /// pool thread; the fences change on the UI thread, through this context.
+        /// </summary>
         private static SynchronizationContext uiContext = null;
         private static System.Windows.Forms.Timer feedbackTimer = null;
 
@@ -43,7 +47,6 @@ namespace Fences
                 return;
             }
 
-            uiContext = new WindowsFormsSynchronizationContext();
             Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
             RegistryUtils.SetInstallationPaths();
             LoadSettings();
@@ -202,15 +205,20 @@ namespace Fences
 
         /// <summary>
         /// Every fence item is handed to the file sync, which is switched on by the settings (on
-        /// when unset), and its reports change the fences.
+        /// when unset). Its reports change the fences on the thread that starts it. Removing the
+        /// handlers first keeps a second start from subscribing them twice.
         /// </summary>
         internal static void StartFileSync()
         {
+            uiContext = new WindowsFormsSynchronizationContext();
             FileSystsemSync sync = FileSystsemSync.Instance;
             sync.Enabled = RegistryUtils.SyncShortcutsEnabled() ?? true;
             sync.EnableNewItemsEvent = RegistryUtils.SyncNewShortcutsEnabled() ?? true;
+            sync.OnFenceItemSourceDeleted -= new FenceItemEventHandler(sync_OnFenceItemSourceDeleted);
             sync.OnFenceItemSourceDeleted += new FenceItemEventHandler(sync_OnFenceItemSourceDeleted);
+            sync.OnFenceItemSourceRenamed -= new FenceItemSourceRenameEventHandler(sync_OnFenceItemSourceRenamed);
             sync.OnFenceItemSourceRenamed += new FenceItemSourceRenameEventHandler(sync_OnFenceItemSourceRenamed);
+            sync.NewFiles -= new NewFilesEventHandler(sync_NewFiles);
             sync.NewFiles += new NewFilesEventHandler(sync_NewFiles);
             foreach (Fence fence in Common.Fence.Items)
             {
@@ -221,31 +229,15 @@ namespace Fences
             }
         }
 
-        /// <summary>
-        /// The file sync reports from its watcher and timer threads; the fences change on the UI
-        /// thread. Without a UI thread yet the work runs at once.
-        /// </summary>
-        private static void RunOnUIThread(SendOrPostCallback callback)
-        {
-            if (uiContext != null)
-            {
-                uiContext.Post(callback, null);
-            }
-            else
-            {
-                callback(null);
-            }
-        }
-
         private static void sync_OnFenceItemSourceDeleted(FenceItem item)
         {
-            RunOnUIThread(delegate
+            uiContext.Post(delegate
             {
                 if (item.Parent != null)
                 {
                     GetFenceForm(item.Parent).RemoveItem(item);
                 }
-            });
+            }, null);
         }
 
         /// <summary>
@@ -253,7 +245,7 @@ namespace Fences
         /// </summary>
         private static void sync_OnFenceItemSourceRenamed(FenceItem item, string newPath)
         {
-            RunOnUIThread(delegate
+            uiContext.Post(delegate
             {
                 FileSystsemSync.Instance.RemoveFenceItem(item);
                 item.Path = newPath;
@@ -263,7 +255,7 @@ namespace Fences
                     GetFenceForm(item.Parent).LoadItems();
                 }
                 Common.SaveSettings();
-            });
+            }, null);
         }
 
         /// <summary>
@@ -272,7 +264,7 @@ namespace Fences
         /// </summary>
         private static void sync_NewFiles(string[] files)
         {
-            RunOnUIThread(delegate
+            uiContext.Post(delegate
             {
                 foreach (DesktopOrganizer.FenceFolder folder in DesktopOrganizer.SortPathsToFences(files))
                 {
@@ -308,7 +300,7 @@ namespace Fences
                     }
                 }
                 Common.SaveSettings();
-            });
+            }, null);
         }
 
         #endregion
@@ -318,7 +310,7 @@ namespace Fences
         private static void UpdateHelper_RestartRequest(object sender, UpdateEventArgs e)
         {
             Utils.RestartMe();
-            RunOnUIThread(delegate { Exit(); });
+            uiContext.Post(delegate { Exit(); }, null);
         }
 
         /// <summary>
