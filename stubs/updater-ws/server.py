@@ -64,6 +64,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 "<Files>%s</Files></Data><ErrorCode>0</ErrorCode>" % (uuid.uuid4(), host, files))
 
     def do_POST(self):
+        if not urllib.parse.urlparse(self.path).path.endswith("/UpdaterWS.asmx"):
+            return self.reply(404, b"not found")
         method = self.headers.get("SOAPAction", "").strip('"').rsplit("/", 1)[-1]
         request = ET.fromstring(self.rfile.read(int(self.headers.get("Content-Length", 0))))
         if method in ("GetVersionInfo", "GetVersionInfo2"):

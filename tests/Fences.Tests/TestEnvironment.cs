@@ -18,13 +18,14 @@ namespace Fences.Tests
         protected TestEnvironment()
         {
             CloseFences();
+            ForgetFileSync();
             EmptyFolder(Desktop);
             EmptyFolder(Utils.GetDataFolder());
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\PELNEVAN-Solutions", false);
             Common.Fence = new Objects.Fences();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             CloseFences();
         }
@@ -101,10 +102,29 @@ namespace Fences.Tests
             Common.CLOSE_ALLOWED = false;
         }
 
+        /// <summary>
+        /// The file sync is one for the process, and its watcher stays; what it follows goes.
+        /// </summary>
+        private static void ForgetFileSync()
+        {
+            FileSystsemSync sync = FileSystsemSync.Instance;
+            sync.Enabled = false;
+            foreach (string field in new[] { "items", "created", "deleted" })
+            {
+                System.Collections.IDictionary tracked = (System.Collections.IDictionary)typeof(FileSystsemSync)
+                    .GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sync);
+                lock (tracked) tracked.Clear();
+            }
+        }
+
+        /// <summary>
+        /// The folder itself stays, so the file sync's watch on it does.
+        /// </summary>
         private static void EmptyFolder(string path)
         {
-            if (Directory.Exists(path)) Directory.Delete(path, true);
             Directory.CreateDirectory(path);
+            foreach (string dir in Directory.GetDirectories(path)) Directory.Delete(dir, true);
+            foreach (string file in Directory.GetFiles(path)) File.Delete(file);
         }
     }
 }
