@@ -15,5 +15,6 @@ server=$!
 trap 'kill $server' EXIT
 set -- unshare -fp --mount-proc env USERPROFILE="$HOME" TEMP="${TEMP:-/tmp}" MONO_IOMAP=all \
     LD_LIBRARY_PATH="$PWD/stubs/win32/bin" sh -c \
-    'mono src/bin/Debug/net48/Fences.exe "$@"; while pgrep -f Fences.exe > /dev/null; do sleep 1; done' sh "$@"
+    'mono src/bin/Debug/net48/Fences.exe "$@"; while pgrep -f "^[^ ]*mono[^ ]* .*Fences.exe" > /dev/null; do sleep 1; done' \
+    sh "$@"
 if [ -n "$DISPLAY" ]; then "$@"; else xvfb-run -a -s "-screen 0 1280x1024x24" "$@"; fi
