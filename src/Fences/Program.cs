@@ -18,7 +18,7 @@ namespace Fences
         public const int WM_FENCE_PAGING_REQUEST = 0x8001;
 
         /// <summary>
-        /// One window per fence, shown or not.
+        /// The fence windows, shown or not; a fence gets its window when it is first needed.
         /// </summary>
         internal static List<FenceForm> FenceForms = new List<FenceForm>();
 
@@ -58,7 +58,6 @@ namespace Fences
             StartFileSync();
             foreach (Fence fence in Common.Fence.Items)
             {
-                GetFenceForm(fence);
                 if (fence.ParentFence == null || fence.Visible)
                 {
                     ShowFence(fence);
