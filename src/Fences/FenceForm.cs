@@ -178,7 +178,7 @@ namespace Fences
         /// A click on an item selects it. A click on the label of an item that was already
         /// selected asks for the label editor, which opens unless a double-click follows.
         /// </summary>
-        internal void ClickItem(FenceItemData clicked, Point location)
+        private void ClickItem(FenceItemData clicked, Point location)
         {
             foreach (FenceItemData item in items)
             {
@@ -232,7 +232,7 @@ namespace Fences
             }
         }
 
-        internal void DeleteSelectedItem()
+        private void DeleteSelectedItem()
         {
             FenceItemData selected = items.Find(delegate (FenceItemData item) { return item.Selected; });
             if (selected == null) return;
@@ -320,7 +320,7 @@ namespace Fences
         /// <summary>
         /// The first fence window, other than this one, shown at a screen point.
         /// </summary>
-        internal FenceForm FindDropTarget(Point screenPoint)
+        private FenceForm FindDropTarget(Point screenPoint)
         {
             foreach (FenceForm form in Program.FenceForms)
             {
