@@ -197,7 +197,7 @@ namespace Fences
                 else
                 {
                     // extract current version from assembly
-                    string tempPath = System.Environment.GetEnvironmentVariable("TEMP", System.EnvironmentVariableTarget.User);
+                    string tempPath = System.Environment.GetEnvironmentVariable("TEMP");
                     string fullTempPath = System.IO.Path.Combine(tempPath, Guid.NewGuid().ToString());
 
                     ExtractFile(fullTempPath);

@@ -1,8 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Fences.Objects;
 using PELNEVAN;
@@ -59,6 +61,41 @@ namespace Fences.Tests
             Assert.All(Common.Fence.Items, f => Assert.Equal(screen.Right - 10, f.Location.X + f.Size.Width));
             Assert.Equal(FenceItemType.Directory, Common.Fence.Items.Single(f => f.Title == "Folders").Items[0].Type);
             Assert.Equal(6, Objects.Fences.GetFromFile(Common.SettingsFilePath).Items.Count);
+        }
+
+        /// <summary>
+        /// A Fences.dll of the given file version whose Program.Main keeps its arguments in the
+        /// AppDomain's data.
+        /// </summary>
+        private static void CompileMainFile(string path, string version)
+        {
+            CompilerResults results = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters() { OutputAssembly = path },
+                "[assembly: System.Reflection.AssemblyFileVersion(\"" + version + "\")]" +
+                "namespace Fences { static class Program { static void Main(string[] args) {" +
+                " System.AppDomain.CurrentDomain.SetData(\"Main\", string.Join(\" \", args)); } } }");
+            Assert.Empty(results.Errors);
+        }
+
+        [Fact]
+        public void LoaderWritesItsCopyWhenNoneOrAnOlderOneIsThereAndRunsANewerOne()
+        {
+            byte[] built = File.ReadAllBytes(typeof(Program).Assembly.Location);
+            string mainFile = DataFile("Fences.dll");
+            Assert.Equal(mainFile, FencesLoader.Program.ExtractMainFile());
+            Assert.Equal(built, File.ReadAllBytes(mainFile));
+
+            CompileMainFile(mainFile, "0.9.0.0");
+            FencesLoader.Program.ExtractMainFile();
+            Assert.Equal(built, File.ReadAllBytes(mainFile));
+
+            CompileMainFile(mainFile, "99.0.0.0");
+            byte[] newer = File.ReadAllBytes(mainFile);
+            FencesLoader.Program.ExtractMainFile();
+            Assert.Equal(newer, File.ReadAllBytes(mainFile));
+            typeof(FencesLoader.Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { new[] { "-update", "-pid=1" } });
+            Assert.Equal("-update -pid=1", AppDomain.CurrentDomain.GetData("Main"));
         }
 
         [Fact]
