@@ -87,8 +87,12 @@ namespace Fences.Tests
             Assert.False(box.Type('a'));
             Assert.False(box.Type('-'));
             box.Text = "25";
+            Assert.False(box.Type('3'));
+            box.Select(2, 0);
             Assert.True(box.Type('5'));
             Assert.False(box.Type('6'));
+            box.SelectAll();
+            Assert.True(box.Type('6'));
             Assert.True(box.Type('\b'));
             box.AllowNegative = true;
             Assert.True(box.Type('-'));

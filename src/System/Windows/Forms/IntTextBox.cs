@@ -46,11 +46,9 @@ namespace System.Windows.Forms
         {
             // 0 key code
             int k0 = 48;
-            // numpad 0 key code
-            int k1 = 96;
-            // Accepts digits, key code 96, backspace, and '-' only when AllowNegative is set;
-            // anything else is swallowed.
-            if (((e.KeyChar >= k0 && e.KeyChar <= k0 + 9) || e.KeyChar == k1 || e.KeyChar == '\b'
+            // Accepts digits, backspace, and '-' only when AllowNegative is set; anything else is
+            // swallowed.
+            if (((e.KeyChar >= k0 && e.KeyChar <= k0 + 9) || e.KeyChar == '\b'
                 || (AllowNegative && e.KeyChar == '-')) == false)
             {
                 e.Handled = true;
@@ -58,16 +56,15 @@ namespace System.Windows.Forms
             }
             else
             {
-                // Checks the text as it would be if the key were appended at the end, ignoring
-                // caret position and selection.
-                string strc = (this.Text) + e.KeyChar;
+                // Checks the text as it would be with the key typed over the selection at the
+                // caret.
+                string strc = this.Text.Substring(0, SelectionStart) + e.KeyChar + this.Text.Substring(SelectionStart + SelectionLength);
 
                 try
                 {
                     // A failed parse (for example "12\b" or a lone "-") yields 0, which passes the
-                    // maximum check.
-                    int.TryParse(strc, out int newIntValue);
-                    if (newIntValue > MaximumValue)
+                    // maximum check; a digit whose text does not parse (beyond int) is refused.
+                    if (!int.TryParse(strc, out int newIntValue) && e.KeyChar >= k0 || newIntValue > MaximumValue)
                     {
                         e.Handled = true;
                     }
@@ -117,8 +114,7 @@ namespace System.Windows.Forms
         {
             get
             {
-                // Empty or unparsable text parses as 0 in IsValid, so it counts as valid when 0
-                // lies in range; TryParse then fails and Value is null.
+                // Empty or unparsable text is not valid, so Value is null.
                 if (IsValid())
                 {
                     string txt = Text;
@@ -141,8 +137,7 @@ namespace System.Windows.Forms
             string str = Text;
             try
             {
-                int.TryParse(str, out int val);
-                if (val >= MinimumValue && val <= MaximumValue)
+                if (int.TryParse(str, out int val) && val >= MinimumValue && val <= MaximumValue)
                 {
                     return true;
                 }
