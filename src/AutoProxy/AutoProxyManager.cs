@@ -535,10 +535,12 @@ namespace AutoProxy
         {
             try
             {
-                Ping ping = new Ping();
-                PingReply reply = ping.Send(Environment.MachineName);
-                if (reply.Status == IPStatus.Success)
-                    return reply.Address;
+                using (Ping ping = new Ping())
+                {
+                    PingReply reply = ping.Send(Environment.MachineName);
+                    if (reply.Status == IPStatus.Success)
+                        return reply.Address;
+                }
             }
             catch (Exception e)
             {

@@ -40,18 +40,19 @@ namespace AutoProxy {
         }
         public void Ping() {
             try {
-                Ping ping = new System.Net.NetworkInformation.Ping();
-                PingOptions options = new PingOptions();
+                using (Ping ping = new System.Net.NetworkInformation.Ping()) {
+                    PingOptions options = new PingOptions();
 
-                string hostNameOrAddress = proxy.Name;
+                    string hostNameOrAddress = proxy.Name;
 
-                // Waits at most 500 ms; a timeout or any exception leaves IsAlive false and Event
-                // unset.
-                PingReply reply = ping.Send(hostNameOrAddress, 500);
+                    // Waits at most 500 ms; a timeout or any exception leaves IsAlive false and
+                    // Event unset.
+                    PingReply reply = ping.Send(hostNameOrAddress, 500);
 
-                if (reply.Status == IPStatus.Success) {
-                    isAlive = true;
-                    eve.Set();
+                    if (reply.Status == IPStatus.Success) {
+                        isAlive = true;
+                        eve.Set();
+                    }
                 }
             } catch (Exception) {
             }
