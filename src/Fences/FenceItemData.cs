@@ -374,10 +374,12 @@ namespace Fences
                     // This scales only alpha. A fadeLevel of 40 draws the icon at 40% opacity.
                     matrix.Matrix33 = fadeLevel / 100f;
 
-                    ImageAttributes attributes = new ImageAttributes();
-                    attributes.SetColorMatrix(matrix);
+                    using (ImageAttributes attributes = new ImageAttributes())
+                    {
+                        attributes.SetColorMatrix(matrix);
 
-                    e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                        e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                    }
                 }
                 else
                 {
@@ -387,10 +389,12 @@ namespace Fences
                         ColorMatrix matrix = new ColorMatrix();
                         matrix.Matrix33 = 0.5f;
 
-                        ImageAttributes attributes = new ImageAttributes();
-                        attributes.SetColorMatrix(matrix);
+                        using (ImageAttributes attributes = new ImageAttributes())
+                        {
+                            attributes.SetColorMatrix(matrix);
 
-                        e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                            e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                        }
                     }
                     else
                         e.DrawImage(icoBmp, iconRect);

@@ -522,9 +522,12 @@ namespace Fences
                                 tmrCreated.Enabled = false;
                                 string key = e.FullPath.ToUpper();
                                 // A repeated create of the same path keeps its first entry.
-                                if (!created.ContainsKey(key))
+                                lock (created)
                                 {
-                                    created.Add(key, new CreatedInfo(key) { DateTime = DateTime.Now, Path = e.FullPath });
+                                    if (!created.ContainsKey(key))
+                                    {
+                                        created.Add(key, new CreatedInfo(key) { DateTime = DateTime.Now, Path = e.FullPath });
+                                    }
                                 }
                                 System.Diagnostics.Debug.WriteLine(e.FullPath);
                                 tmrCreated.Enabled = true;
@@ -593,16 +596,19 @@ namespace Fences
                 if (fenceItems != null && fenceItems.Count > 0)
                 {
                     string key = e.FullPath.ToUpper();
-                    if (!deleted.ContainsKey(key))
+                    lock (deleted)
                     {
-                        DeletedInfo di = new DeletedInfo(key);
-                        di.DeleteRequest += new EventHandler(di_DeleteRequest);
-                        deleted.Add(di.Key, di);
+                        if (!deleted.ContainsKey(key))
+                        {
+                            DeletedInfo di = new DeletedInfo(key);
+                            di.DeleteRequest += new EventHandler(di_DeleteRequest);
+                            deleted.Add(di.Key, di);
+                        }
+                        deleted[key].DateTime = DateTime.Now;
+                        deleted[key].Name = e.Name.Substring(e.Name.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
+                        deleted[key].Path = e.FullPath;
+                        deleted[key].Delete();
                     }
-                    deleted[key].DateTime = DateTime.Now;
-                    deleted[key].Name = e.Name.Substring(e.Name.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
-                    deleted[key].Path = e.FullPath;
-                    deleted[key].Delete();
                 }
             }
             catch (Exception ex)
@@ -631,22 +637,25 @@ namespace Fences
                 try
                 {
                     DeletedInfo di = sender as DeletedInfo;
-                    if (deleted.ContainsKey(di.Key))
+                    lock (deleted)
                     {
-                        List<FenceItem> fenceItems = GetByPath(deleted[di.Key].Path);
-                        if (fenceItems != null && fenceItems.Count > 0)
+                        if (deleted.ContainsKey(di.Key))
                         {
-                            for (int i = fenceItems.Count - 1; i >= 0; i--)
+                            List<FenceItem> fenceItems = GetByPath(deleted[di.Key].Path);
+                            if (fenceItems != null && fenceItems.Count > 0)
                             {
-                                try
+                                for (int i = fenceItems.Count - 1; i >= 0; i--)
                                 {
-                                    OnFenceSourceRemoved(fenceItems[i]);
+                                    try
+                                    {
+                                        OnFenceSourceRemoved(fenceItems[i]);
+                                    }
+                                    catch (Exception ex) { }
                                 }
-                                catch (Exception ex) { }
                             }
+                            deleted.Remove(di.Key);
+                            di = null;
                         }
-                        deleted.Remove(di.Key);
-                        di = null;
                     }
                 }
                 catch (Exception ex)

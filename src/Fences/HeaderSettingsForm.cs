@@ -62,7 +62,8 @@ namespace Fences
 
             // The texture goes down first so that a partly transparent color shows the background
             // through it.
-            using (TextureBrush brush = new TextureBrush(Properties.Resources.Transparent_Background))
+            using (Bitmap background = Properties.Resources.Transparent_Background)
+            using (TextureBrush brush = new TextureBrush(background))
             {
                 e.Graphics.FillRectangle(brush, rect);
             }
@@ -90,6 +91,7 @@ namespace Fences
             {
                 TextColor = oldTextColor;
             }
+            chooser.Dispose();
         }
 
         private void colorChooser_ColorChanged(object sender, System.Drawing.Color c)

@@ -599,6 +599,9 @@ namespace Fences
                         {
                             shakePath.Add(Location);
                             lastMoveTick = Environment.TickCount;
+
+                            tmrShakeDelay.Enabled = false;
+                            tmrShakeDelay.Enabled = shakePath.Count >= numShakesForTrigger;
                         }
                     }
                     else if (Location.X < p2.X)
@@ -736,6 +739,7 @@ namespace Fences
                 titleForeColor = prevColor;
                 PaintWindow();
             }
+            headerSettingsForm.Dispose();
         }
         private void colorChooser_ColorChanged(object sender, Color c)
         {
@@ -1604,6 +1608,7 @@ namespace Fences
 					// Format32bppPArgb gives the premultiplied per-pixel alpha that
 					// UpdateLayeredWindow with ULW.ALPHA uses. isPaging is cleared so a new bitmap
 					// is always painted at least once.
+					if (lastBitmap != null) lastBitmap.Dispose();
 					lastBitmap = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                     isPaging = false;
 				}
@@ -1656,7 +1661,7 @@ namespace Fences
                     Fences.Win32.NativeMethods.DeleteObject(hBitmap);
                     // delete the compatible dc
                     Fences.Win32.NativeMethods.DeleteDC(memDc);
-                    Fences.Win32.NativeMethods.DeleteDC(screenDc); 
+                    Fences.Win32.NativeMethods.ReleaseDC(IntPtr.Zero, screenDc);
                 }
                 else
                 {
@@ -1681,7 +1686,7 @@ namespace Fences
 						Fences.Win32.NativeMethods.SelectObject(memDc, hOldBitmap);
 						Fences.Win32.NativeMethods.DeleteObject(hBitmap);
 						Fences.Win32.NativeMethods.DeleteDC(memDc);
-						Fences.Win32.NativeMethods.DeleteDC(screenDc);
+						Fences.Win32.NativeMethods.ReleaseDC(IntPtr.Zero, screenDc);
 
 					}finally{ if(gr != null) gr.Dispose();}
                 }
@@ -1949,6 +1954,7 @@ namespace Fences
             {
                 BackColor = prevColor;
             }
+            msg.Dispose();
             PaintWindow();
         }
         /// <summary>
@@ -1968,6 +1974,7 @@ namespace Fences
             {
                 titleBackColor = prevColor;
             }
+            msg.Dispose();
 
             PaintWindow();
         }

@@ -124,8 +124,7 @@ namespace Fences
         /// <summary>
         /// Runs one update check. UpdateStarted is raised first, and because of the finally block
         /// UpdateEnded is always raised once the guard has been passed, whatever happens. A null
-        /// result or a nonzero ErrorCode is only written into debugInfo and raises neither UpToDate
-        /// nor UpdateError.
+        /// result or a nonzero ErrorCode is written into debugInfo and raises UpdateError.
         /// </summary>
         internal void CheckForUpdate(bool userMode)
         {
@@ -271,6 +270,7 @@ namespace Fences
                     {
                         debugInfo += Environment.NewLine + "result is NULL";
                     }
+                    throw new Exception(result != null ? result.ErrorMessage : "No result from server");
                 }
                 
             }
@@ -517,12 +517,13 @@ namespace Fences
             try
             {
                 List<string> list = new List<string>();
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_baseboard");
-                ManagementObjectCollection information = searcher.Get();
-
-                foreach (ManagementBaseObject obj in information)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_baseboard"))
+                using (ManagementObjectCollection information = searcher.Get())
                 {
-                    list.Add(obj["SerialNumber"].ToString());
+                    foreach (ManagementBaseObject obj in information)
+                    {
+                        list.Add(obj["SerialNumber"].ToString());
+                    }
                 }
                 return list.ToArray();
 
@@ -542,12 +543,13 @@ namespace Fences
             try
             {
                 List<string> list = new List<string>();
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_processor");
-                ManagementObjectCollection information = searcher.Get();
-
-                foreach (ManagementBaseObject obj in information)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_processor"))
+                using (ManagementObjectCollection information = searcher.Get())
                 {
-                    list.Add(obj["ProcessorID"].ToString());
+                    foreach (ManagementBaseObject obj in information)
+                    {
+                        list.Add(obj["ProcessorID"].ToString());
+                    }
                 }
                 return list.ToArray();
             }

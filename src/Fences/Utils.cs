@@ -172,9 +172,10 @@ namespace Fences
                 thisExe = Assembly.LoadFrom(Application.ExecutablePath);
                 string[] resourceNames = thisExe.GetManifestResourceNames();
 
-                System.IO.Stream fileStream = thisExe.GetManifestResourceStream("FencesLoader.Resources.Fences.dll");
-
-                Utils.SaveStreamToFile(path, fileStream);
+                using (System.IO.Stream fileStream = thisExe.GetManifestResourceStream("FencesLoader.Resources.Fences.dll"))
+                {
+                    Utils.SaveStreamToFile(path, fileStream);
+                }
                 return true;
             }
             catch (Exception exp)
@@ -239,7 +240,7 @@ namespace Fences
                 if (file.Exists || System.IO.Directory.Exists(file.FullName))
                 {
                     string ext = file.Extension;
-                    string nameWithoutExt = file.Name.Replace(file.Extension, "");
+                    string nameWithoutExt = Path.GetFileNameWithoutExtension(file.Name);
                     string bakFileName = "";
                     int i = 1;
                     do

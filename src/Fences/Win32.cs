@@ -36,6 +36,9 @@ namespace Fences.Win32
         public static extern IntPtr GetDC(IntPtr hWnd);
 
         [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+        [DllImport("user32.dll")]
         public static extern bool UpdateLayeredWindow(IntPtr hwnd, IntPtr hdcDst, ref Point pptDst, ref Size psize,
             IntPtr hdcSrc, ref Point pprSrc, int crKey, ref BLENDFUNCTION pblend, LayeredWindowFlags dwFlags);
 

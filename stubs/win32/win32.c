@@ -16,6 +16,7 @@ int32_t SetWindowTheme(HANDLE hwnd, const void *app, const void *list) { return 
 int32_t ReleaseCapture(void) { return 1; }
 intptr_t SendMessage(HANDLE hwnd, uint32_t msg, intptr_t w, intptr_t l) { return 0; }
 HANDLE GetDC(HANDLE hwnd) { return (HANDLE)1; }
+int32_t ReleaseDC(HANDLE hwnd, HANDLE dc) { return 1; }
 int32_t UpdateLayeredWindow(HANDLE hwnd, HANDLE dst, POINT *pt, void *size, HANDLE src, POINT *srcPt,
                             int32_t key, void *blend, int32_t flags) { return 1; }
 int32_t SetWindowPos(HANDLE hwnd, HANDLE after, int32_t x, int32_t y, int32_t cx, int32_t cy, uint32_t flags) { return 1; }

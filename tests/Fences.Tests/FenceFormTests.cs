@@ -311,5 +311,20 @@ namespace Fences.Tests
             Assert.True(WaitFor(() => Saved().Items.Single().Size == new Size(265, 300)));
             Assert.Equal(screen, Saved().Items.Single().Positions.Single().Screen);
         }
+
+        [Fact]
+        public void AFenceShakenFourTimesAfterAMoveToTheRightRaisesShaked()
+        {
+            FenceForm form = ShowFence("Docs", new Point(300, 100), "a.txt");
+            bool shaken = false;
+            form.Shaked += delegate { shaken = true; };
+            ((List<Point>)typeof(TransparentForm).GetField("shakePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Clear();
+
+            foreach (int x in new[] { 310, 320, 290, 330, 290, 330 })
+            {
+                form.Location = new Point(x, 100);
+            }
+            Assert.True(WaitFor(() => shaken, 1000));
+        }
     }
 }

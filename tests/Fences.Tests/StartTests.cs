@@ -133,6 +133,17 @@ namespace Fences.Tests
         }
 
         [Fact]
+        public void TheNextFreeNameOfAFileOrAFolderCountsUp()
+        {
+            string file = CreateFile("a.txt");
+            CreateFile("a1.txt");
+            string folder = CreateFile("dir/");
+
+            Assert.Equal(Path.Combine(Desktop, "a2.txt"), Utils.GetNextAvailableFileName(new FileInfo(file)));
+            Assert.Equal(Path.Combine(Desktop, "dir1"), Utils.GetNextAvailableFileName(new FileInfo(folder)));
+        }
+
+        [Fact]
         public void FenceSizeHasOneRowPerThreeVisibleItemsCappedAtHalfTheScreen()
         {
             int header = new TransparentForm().HeaderHeight + 10;

@@ -104,7 +104,7 @@ namespace Fences.Tests
         }
 
         [Fact]
-        public void AFileWhoseHashDoesNotMatchIsNotTakenAndNoServerChangesNothing()
+        public void AFileWhoseHashDoesNotMatchFailsTheUpdateAndNoServerIsAnError()
         {
             File.WriteAllText(DataFile("a.txt"), "old a");
             VersionInfo info = new VersionInfo()
@@ -113,18 +113,23 @@ namespace Fences.Tests
                 Files = new[] { new VersionFileInfo() { Id = 1, Name = "a.txt", Hash = "0123456789abcdef0123456789abcdef" } }
             };
             string message;
-            Assert.Equal(0, new Updater(Utils.GetDataFolder(), Utils.GetMainFilePath(), "id", false).DoUpdate(info, out message));
+            Assert.Equal(-1, new Updater(Utils.GetDataFolder(), Utils.GetMainFilePath(), "id", false).DoUpdate(info, out message));
+            Assert.Contains("Hash mismatch", message);
             Assert.Equal("old a", File.ReadAllText(DataFile("a.txt")));
             Assert.Empty(Directory.GetDirectories(Utils.GetDataFolder()));
 
             server.Kill();
             server.WaitForExit();
-            bool restarted = false;
+            bool restarted = false, failed = false;
             EventHandler<UpdateEventArgs> onRestart = (s, e) => restarted = true;
+            UpdateErrorHandler onError = (s, m, u) => failed = true;
             UpdateHelper.Inst.RestartRequest += onRestart;
+            UpdateHelper.Inst.UpdateError += onError;
             UpdateHelper.Inst.CheckForUpdate(false);
             UpdateHelper.Inst.RestartRequest -= onRestart;
+            UpdateHelper.Inst.UpdateError -= onError;
             Assert.False(restarted);
+            Assert.True(failed);
             Assert.False(UpdateHelper.Inst.UpdateInProgress);
             Assert.Equal("old a", File.ReadAllText(DataFile("a.txt")));
         }
@@ -221,6 +226,7 @@ namespace Fences.Tests
 
             PELNEVAN.Infra.IO.File.UploadFileHttp(local, "http://127.0.0.1:" + port + "/put/up.dll");
             Assert.Equal(Md5(local), Md5(Path.Combine(serverData, "uploads", "put", "up.dll")));
+            using (File.Open(local, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
 
             string ftpRoot = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             int ftpPort = FreePort();

@@ -171,6 +171,7 @@ namespace Fences.Forms
         lastBitmap.Height != this.ClientRectangle.Height)))
      {
       // Premultiplied ARGB is the form UpdateLayeredWindow expects for per-pixel alpha.
+      if (lastBitmap != null) lastBitmap.Dispose();
       lastBitmap = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
      }
 
@@ -197,7 +198,7 @@ namespace Fences.Forms
       NativeMethods.SelectObject(memDc, oldBitmap);
       NativeMethods.DeleteObject(pBitmapLast);
       NativeMethods.DeleteDC(memDc);
-      NativeMethods.DeleteDC(screenDc);
+      NativeMethods.ReleaseDC(System.IntPtr.Zero, screenDc);
      }
     }
     catch (Exception) { }

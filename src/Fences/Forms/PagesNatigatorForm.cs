@@ -118,13 +118,13 @@ namespace Fences.Forms
 
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             // Region and dot positions both depend on the client size, so they are rebuilt before
-            // repainting.
+            // repainting; the base has just set a square path.
             windowPath = GraphicsUtils.GetRoundedRectangle(this.ClientRectangle, 15);
 
             this.Region = new Region(windowPath);
             CreatePageRects();
-            base.OnResize(e);
             this.PaintWindow();
         }
 

@@ -104,7 +104,7 @@ namespace PELNEVAN.Infra.AutoUpdate
                 FileInfo[] files = GetFiles(ui, diRoot, sourceFolder, out fileToBackup, applicationId, userMode);
                 if (files != null && files.Length > 0)
                 {
-                    this.WriteToLog(this.filesToCopy.Count + " to copy.");
+                    this.WriteToLog(files.Length + " to copy.");
                     this.backupDirPath = Path.Combine(this.baseBackupDirPath, DateTime.Now.ToString("ddMMyyyy-HHmmss"));
                     this.CreateBackup(fileToBackup.ToArray());
                     string updateTempForlder = sourceFolder.FullName;
@@ -193,6 +193,7 @@ namespace PELNEVAN.Infra.AutoUpdate
             {
                 if(userMode) 
                 Fences.Common.AddToErrorLog(exp);
+                throw;
             }
             return null;
         }

@@ -227,7 +227,7 @@ namespace PELNEVAN.Infra.Controls
         }
 
 
-        [DefaultValue(25)]
+        [DefaultValue(10)]
         public int TopMargin
         {
             get
@@ -599,8 +599,8 @@ namespace PELNEVAN.Infra.Controls
                 }
 
                 p.Dispose();
-                brush.Dispose();
             }
+            brush.Dispose();
         }
 
 
@@ -961,7 +961,7 @@ namespace PELNEVAN.Infra.Controls
                         }
                     }
 
-                    using (Pen p = new Pen(new SolidBrush(bd)))
+                    using (Pen p = new Pen(bd))
                     {
                         e.DrawRectangle(p, rect);
                     }

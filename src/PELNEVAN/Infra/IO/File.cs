@@ -135,6 +135,7 @@ namespace PELNEVAN.Infra.IO
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(urlFilePath);
             BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(file));
             byte[] buffer = reader.ReadBytes((int)reader.BaseStream.Length);
+            reader.Close();
 
             req.Method = "PUT";
             req.ContentType = "application/x-www-form-urlencoded";
