@@ -72,7 +72,8 @@ namespace Fences
         /// </summary>
         private void panelPreview_Paint(object sender, PaintEventArgs e)
         {
-            using (TextureBrush brush = new TextureBrush(Properties.Resources.Transparent_Background))
+            using (Bitmap background = Properties.Resources.Transparent_Background)
+            using (TextureBrush brush = new TextureBrush(background))
             {
                 e.Graphics.FillRectangle(brush, panelPreview.ClientRectangle);
             }

@@ -227,9 +227,9 @@ namespace Fences
                 }
                 else
                 {
-                    // A file or directory item whose path no longer exists gets no label and the
-                    // missing-image icon.
-                    this.Text = null;
+                    // A file or directory item whose path no longer exists shows no label of its
+                    // own and the missing-image icon; the label kept in its FenceItem stays.
+                    text = null;
                     this.Icon = null;
                     Type = "zzzz";
                 }

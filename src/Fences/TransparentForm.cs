@@ -695,10 +695,11 @@ namespace Fences
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Closing is cancelled unless Common.CLOSE_ALLOWED or allowClose is set.
+            // Closing is cancelled unless Common.CLOSE_ALLOWED or allowClose is set, or Windows is
+            // ending the session, which a cancel would hold up.
             if (!Common.CLOSE_ALLOWED)
             {
-                if(!allowClose){
+                if(!allowClose && !(e is FormClosingEventArgs fe && fe.CloseReason == CloseReason.WindowsShutDown)){
                 e.Cancel = true;
                 }
             }
@@ -932,7 +933,11 @@ namespace Fences
 		private void tmrSizeChangeCompleted_Tick(object sender, EventArgs e)
 		{
 			tmrSizeChangeCompleted.Enabled = false;
-			if (this.Visible) OnSizeChangedCompleted();
+			if (!this.Visible) return;
+			// A resize by the left or top edge moves the form too, with no title drag to report it.
+			OnLocationChanged(Screen.PrimaryScreen.WorkingArea, Location);
+			OnLocationChangedCompleted();
+			OnSizeChangedCompleted();
 		}
 		#region overridable
 
@@ -1711,7 +1716,8 @@ namespace Fences
                 Point p = this.PointToClient(Control.MousePosition);
 				rectDragged = new Rectangle(p.X - dragSize.Width / 2, p.Y - dragSize.Height / 2, dragSize.Width, dragSize.Height);
 				gr.SetClip(rectDragged);
-				gr.DrawImage(Fences.Properties.Resources.FenceBitmap, rectDragged);
+				using (Bitmap fenceBmp = Fences.Properties.Resources.FenceBitmap)
+					gr.DrawImage(fenceBmp, rectDragged);
             }
             else if (WindowState != FormWindowState.Minimized)
             {
@@ -1833,11 +1839,12 @@ namespace Fences
                 // ShowCloseButton.
                 if (showCloseButton && rectClose.Width > 0 && rectClose.Height > 0)
                 {
-                    Bitmap closeBmp = Fences.Properties.Resources.closeX_gray;
-                    gr.DrawImage(closeBmp, rectClose);
+                    using (Bitmap closeBmp = Fences.Properties.Resources.closeX_gray)
+                        gr.DrawImage(closeBmp, rectClose);
                 }
 
-                gr.DrawImage((Pinned) ? Fences.Properties.Resources.pinned : Fences.Properties.Resources.unpin, rectPin);
+                using (Bitmap pinBmp = (Pinned) ? Fences.Properties.Resources.pinned : Fences.Properties.Resources.unpin)
+                    gr.DrawImage(pinBmp, rectPin);
                 
 
 				Size captionSize = SystemInformation.SmallCaptionButtonSize;
@@ -2099,9 +2106,10 @@ namespace Fences
         internal virtual void OnDesktopDCClick(ClickEventArgs e)
         {
             if (!this.Created) return;
-            // A click on another window counts as a click outside. For another application the
-            // form also simulates a mouse leave, which re-checks the real cursor position.
-            if (this.Handle != e.Handle)
+            // A click on another window counts as a click outside, unless it is in one of the
+            // program's text boxes, such as the label editor. For another application the form
+            // also simulates a mouse leave, which re-checks the real cursor position.
+            if (this.Handle != e.Handle && !(Control.FromHandle(e.Handle) is TextBox))
 			{
                 OnClickOutside(e.Point);
                 if (!Utils.IsSameApplication(e.Handle))

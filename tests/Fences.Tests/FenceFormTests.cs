@@ -154,6 +154,11 @@ namespace Fences.Tests
             Editor().Text = "";
             Key(Editor(), Keys.Enter);
             Assert.Equal("report", Items(form)[0].Text);
+
+            Items(form)[0].Text = "Quarterly";
+            File.Delete(Path.Combine(Desktop, "report.txt"));
+            form.LoadItems();
+            Assert.Equal("Quarterly", form.Fence.Items.Single().Text);
         }
 
         [Fact]
@@ -310,6 +315,24 @@ namespace Fences.Tests
             form.Size = new Size(265, 300);
             Assert.True(WaitFor(() => Saved().Items.Single().Size == new Size(265, 300)));
             Assert.Equal(screen, Saved().Items.Single().Positions.Single().Screen);
+
+            form.Bounds = new Rectangle(120, 90, 295, 320);
+            Assert.True(WaitFor(() => Saved().Items.Single().Location == new Point(120, 90)));
+        }
+
+        [Fact]
+        public void AFenceClosesOnlyWhenAllowedOrWhenWindowsEnds()
+        {
+            FenceForm form = ShowFence("Docs", new Point(100, 100), "a.txt");
+            FormClosingEventArgs user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+
+            MethodInfo onClosing = typeof(Form).GetMethod("OnClosing", BindingFlags.NonPublic | BindingFlags.Instance);
+            onClosing.Invoke(form, new object[] { user });
+            onClosing.Invoke(form, new object[] { shutdown });
+
+            Assert.True(user.Cancel);
+            Assert.False(shutdown.Cancel);
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace Fences.Tests
         {
             File.WriteAllBytes(Path.Combine(serverFiles, "Fences.dll"), Guid.NewGuid().ToByteArray());
             File.WriteAllText(Path.Combine(serverFiles, "a.txt"), "new a");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(serverFiles, "sub")).FullName, "b.txt"), "new b");
             server = Start("python3", string.Format("{0} --port {1} --files {2} --data {3}",
                 Path.Combine(RepositoryRoot(), "stubs", "updater-ws", "server.py"), port, serverFiles, serverData), port);
             UpdateHelper.Inst.WS.Url = ServiceUrl("UpdaterWS.asmx");
@@ -90,7 +91,8 @@ namespace Fences.Tests
                 Assert.Equal(1, restarts);
                 Assert.Equal(Md5(Path.Combine(serverFiles, "Fences.dll")), Md5(DataFile("Fences.dll")));
                 Assert.Equal("new a", File.ReadAllText(DataFile("a.txt")));
-                Assert.Empty(Directory.GetDirectories(Utils.GetDataFolder()));
+                Assert.Equal("new b", File.ReadAllText(Path.Combine(Utils.GetDataFolder(), "sub", "b.txt")));
+                Assert.Equal(new[] { "sub" }, Directory.GetDirectories(Utils.GetDataFolder()).Select(Path.GetFileName));
 
                 UpdateHelper.Inst.CheckForUpdate(false);
                 Assert.Equal(1, restarts);

@@ -129,7 +129,7 @@ namespace Fences.Tests
         }
 
         [Fact]
-        public void AClickElsewhereReachesTheFenceAndClosesItsLabelEditor()
+        public void AClickElsewhereClosesTheLabelEditorAndAClickInItDoesNot()
         {
             FenceForm form = FenceFormTests.ShowFence("Docs", new Point(100, 100), "a.txt");
             FenceItemData item = FenceFormTests.Items(form)[0];
@@ -137,6 +137,10 @@ namespace Fences.Tests
             FenceFormTests.Mouse(form, "OnMouseDown", MouseButtons.Left, label);
             FenceFormTests.Mouse(form, "OnMouseDown", MouseButtons.Left, label);
             Assert.True(WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Controls.OfType<TextBox>().Any())));
+
+            TextBox editor = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<TextBox>()).Single();
+            DesktopClicks.Instance.OnClick(editor.Handle, new Point(5, 5), false);
+            Assert.False(editor.IsDisposed);
 
             DesktopClicks.Instance.OnClick(IntPtr.Zero, new Point(5, 5), false);
 

@@ -207,6 +207,7 @@ namespace PELNEVAN.Infra.AutoUpdate
                 {
                     string destFilePath = GetFilePath(vfi, destinationPath);
                     string url = string.Format("{0}?Id={1}&appId={2}&SId={3}", sourceUrl, vfi.Id, applicationId, "");
+                    Directory.CreateDirectory(Path.GetDirectoryName(destFilePath));
                     if(PELNEVAN.Infra.IO.File.DownloadFileHttp(url, destFilePath))
                     {
                         string md5str = PELNEVAN.Infra.IO.File.GetMD5Hash(destFilePath);
