@@ -535,9 +535,14 @@ namespace Fences
 
         #endregion
 
+        /// <summary>
+        /// A resize reports the location too; one that left it in place saves nothing.
+        /// </summary>
         private void FenceForm_LocationChangedCompleted(object sender, Point location, Rectangle screen)
         {
-            fence.SetLocation(new Point(location.X + PageOffset, location.Y), screen);
+            Point pageLocation = new Point(location.X + PageOffset, location.Y);
+            if (pageLocation == fence.Location) return;
+            fence.SetLocation(pageLocation, screen);
             Common.SaveSettings();
         }
 
