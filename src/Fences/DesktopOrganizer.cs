@@ -80,19 +80,19 @@ namespace Fences
             Guid of the fence folder type
         @param name
             Name of the fence folder type
-        @param arr
+        @param extensions
             An array containg all the extensions that correspond to this fence folder type
         @return FenceFolder
             Returns the newly created fence folder
         */
-        private FenceFolder CreateFolderType(String guid, String name, String[] arr)
+        private FenceFolder CreateFolderType(String guid, String name, String[] extensions)
         {
             // Copies the array into a fresh list so each type owns its own Extensions list.
-            List<String> l = new List<String>();
-            l.AddRange(arr);
-            FenceFolder f = new FenceFolder(guid, name, l);
-            this.folderTypes.Add(f);
-            return f;
+            List<String> extensionList = new List<String>();
+            extensionList.AddRange(extensions);
+            FenceFolder folder = new FenceFolder(guid, name, extensionList);
+            this.folderTypes.Add(folder);
+            return folder;
         }
 
         public class FenceFolderItem
@@ -314,13 +314,12 @@ namespace Fences
                     }
                     else if (Directory.Exists(path))
                     {
-                        ListItemHelper.ListItem currentListItem = null;
-                        DirectoryInfo desktopDir = new DirectoryInfo(path);
+                        DirectoryInfo dir = new DirectoryInfo(path);
 
                         this.folders.Items.Add(new FenceFolderItem()
                         {
-                            Name = desktopDir.Name,
-                            Path = desktopDir.FullName
+                            Name = dir.Name,
+                            Path = dir.FullName
                         });
                     }
                 }
@@ -349,7 +348,6 @@ namespace Fences
         public List<FenceWrapper> CreateFences()
         {      
             TransparentForm tmp = new TransparentForm();
-            int formHeaderHeight = tmp.HeaderHeight + tmp.HeaderMargin;
             tmp.Dispose();
 
             Organize();
@@ -412,7 +410,7 @@ namespace Fences
             TransparentForm tmp = new TransparentForm();
             tmp.Dispose();
             // Three items or fewer always take one row, whatever their visibility.
-            if (fence.Items.Length > 3)
+            if (fence.Items.Length > FenceForm.ItemsPerRow)
             {
                 int visibleCount = fence.Items.Length;
                 if (!fence.ShowHidden)
@@ -430,20 +428,20 @@ namespace Fences
                         }
                     }
                 }
-                int iterations = visibleCount / 3;
+                int rows = visibleCount / FenceForm.ItemsPerRow;
                 // The remainder is taken from visibleCount too, so hidden items add no row.
-                if (visibleCount % 3 > 0) iterations++;
-                int height = iterations * (FenceForm.ItemHeight + FenceForm.ItemsTopMargin);
+                if (visibleCount % FenceForm.ItemsPerRow > 0) rows++;
+                int height = rows * (FenceForm.ItemHeight + FenceForm.ItemsTopMargin);
                 // E.g. a working height of 1040 gives (1040 - 20) / 2 = 510 as the cap.
                 if (height > (Screen.PrimaryScreen.WorkingArea.Height - (2 * margin)) / 2)
                 {
                     height = (Screen.PrimaryScreen.WorkingArea.Height - (2 * margin)) / 2;
                 }
-                return new Size(3 * (FenceForm.ItemWidth + FenceForm.ItemsLeftMargin) + 25, HeaderHeight + height);
+                return new Size(FenceForm.ItemsPerRow * (FenceForm.ItemWidth + FenceForm.ItemsLeftMargin) + 25, HeaderHeight + height);
             }
             else // use 1 row
             {
-                return new Size(3 * (FenceForm.ItemWidth + FenceForm.ItemsLeftMargin) + 25, HeaderHeight + (FenceForm.ItemHeight + FenceForm.ItemsTopMargin));
+                return new Size(FenceForm.ItemsPerRow * (FenceForm.ItemWidth + FenceForm.ItemsLeftMargin) + 25, HeaderHeight + (FenceForm.ItemHeight + FenceForm.ItemsTopMargin));
             }
         }
 
@@ -459,12 +457,11 @@ namespace Fences
 
         /// <summary>
         /// Packs fences into columns from the right edge of the screen leftwards, tallest first.
-        /// The names are swapped: x holds the vertical offset and y the column's right edge.
         /// </summary>
         public void SetFencesLocation(List<Fence> fences, bool resetSize)
         {
-            int x = margin,
-                y = Screen.PrimaryScreen.WorkingArea.Right - margin,
+            int top = margin,
+                right = Screen.PrimaryScreen.WorkingArea.Right - margin,
                 fullHeight = Screen.PrimaryScreen.WorkingArea.Height - (2 * margin),
                 remainingHeight = fullHeight;
             bool hasMore = true;
@@ -496,21 +493,21 @@ namespace Fences
                 {
                     lastSetFence = nextLargest;
                     // Point is built as (right edge - width, vertical offset).
-                    SetFenceLocation(nextLargest, new Point(y - nextLargest.Size.Width, x));
+                    SetFenceLocation(nextLargest, new Point(right - nextLargest.Size.Width, top));
                     //Calculate our next values
                     remainingHeight -= (nextLargest.Size.Height + margin);
-                    x = nextLargest.Location.Y + nextLargest.Size.Height + margin;
+                    top = nextLargest.Location.Y + nextLargest.Size.Height + margin;
                     visible.Remove(nextLargest);
                     if (remainingHeight <= 0)
                     {
                         //We need to move in the X direction to create the next column
                         remainingHeight = fullHeight;
-                        x = margin;
+                        top = margin;
                         if (lastSetFence != null)
                         {
                             // The next column moves left by the width of the last placed fence,
                             // not the widest fence in this column.
-                            y = y - lastSetFence.Size.Width - margin;
+                            right = right - lastSetFence.Size.Width - margin;
                         }
                     }
                 }
@@ -518,10 +515,10 @@ namespace Fences
                 {
                     //We need to move in the X direction to create the next column
                     remainingHeight = fullHeight;
-                    x = margin;
+                    top = margin;
                     if (lastSetFence != null)
                     {
-                        y = y - lastSetFence.Size.Width - margin;
+                        right = right - lastSetFence.Size.Width - margin;
                     }
                 }
             }
@@ -599,14 +596,12 @@ namespace Fences
                     {
                         SetFenceSize(f, GetFenceSize(f));
                     }
-                    int x = margin,
-                        y = Screen.PrimaryScreen.WorkingArea.Right - margin,
-                        fullHeight = Screen.PrimaryScreen.WorkingArea.Height - (2 * margin),
-                        remainingHeight = fullHeight;
+                    int top = margin,
+                        right = Screen.PrimaryScreen.WorkingArea.Right - margin;
                     // Get all available (empty) points
                     List<Rectangle> pointList = new List<Rectangle>();
                     // Add a default one
-                    Rectangle rect = new Rectangle(y - f.Size.Width, x, f.Size.Width, f.Size.Height);
+                    Rectangle rect = new Rectangle(right - f.Size.Width, top, f.Size.Width, f.Size.Height);
                     pointList.Add(rect);
                     while (pointList.Count > 0)
                     {

@@ -23,7 +23,7 @@ namespace Fences
         public const int ItemHeight = 70;
         public const int ItemsLeftMargin = 10;
         public const int ItemsTopMargin = 10;
-        private const int ItemsPerRow = 3;
+        public const int ItemsPerRow = 3;
 
         /// <summary>
         /// Raised with the selected item as sender when Delete is pressed; the item leaves the
