@@ -28,24 +28,23 @@ namespace Fences
 
         public static void EnsurePathExist(DirectoryInfo directory)
         {
-            DirectoryInfo iDirPath = null;
             string[] paths = directory.FullName.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
             if (paths.Length > 0)
             {
-                string driveLetter = "";
+                string currentPath = "";
                 foreach (string subPath in paths)
                 {
-                    if (driveLetter == "")
+                    if (currentPath == "")
                     {
-                        driveLetter = subPath;
+                        currentPath = subPath;
                     }
                     else
                     {
-                        driveLetter = driveLetter + "\\" + subPath;
+                        currentPath = currentPath + "\\" + subPath;
                     }
 
-                    if(!System.IO.Directory.Exists(driveLetter)) {
-                        System.IO.Directory.CreateDirectory(driveLetter);
+                    if(!System.IO.Directory.Exists(currentPath)) {
+                        System.IO.Directory.CreateDirectory(currentPath);
                     }
                 }
             }
@@ -54,15 +53,15 @@ namespace Fences
         public static bool IsSameApplication(IntPtr handle)
         {
             uint processid1 = 0;
-            uint result1 = Win32.NativeMethods.GetWindowThreadProcessId(handle, out processid1);
+            Win32.NativeMethods.GetWindowThreadProcessId(handle, out processid1);
             return processid1 == ProcessId;
         }
 
         public static bool IsSameApplication(IntPtr handle1, IntPtr handle2)
         {
             uint processid1 = 0, processid2 = 0;
-            uint result1 = Win32.NativeMethods.GetWindowThreadProcessId(handle1, out processid1);
-            uint result2 = Win32.NativeMethods.GetWindowThreadProcessId(handle2, out processid2);
+            Win32.NativeMethods.GetWindowThreadProcessId(handle1, out processid1);
+            Win32.NativeMethods.GetWindowThreadProcessId(handle2, out processid2);
             return processid1 == processid2;
         }
 
@@ -141,8 +140,7 @@ namespace Fences
         {
             try
             {
-                string appPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                return appPath;
+                return System.Reflection.Assembly.GetExecutingAssembly().Location;
             }
             catch (Exception)
             {
@@ -168,9 +166,7 @@ namespace Fences
         {
             try
             {
-                Assembly thisExe;
-                thisExe = Assembly.LoadFrom(Application.ExecutablePath);
-                string[] resourceNames = thisExe.GetManifestResourceNames();
+                Assembly thisExe = Assembly.LoadFrom(Application.ExecutablePath);
 
                 using (System.IO.Stream fileStream = thisExe.GetManifestResourceStream("FencesLoader.Resources.Fences.dll"))
                 {
@@ -241,14 +237,14 @@ namespace Fences
                 {
                     string ext = file.Extension;
                     string nameWithoutExt = Path.GetFileNameWithoutExtension(file.Name);
-                    string bakFileName = "";
+                    string newFileName = "";
                     int i = 1;
                     do
                     {
-                        bakFileName = Path.Combine(file.Directory.FullName, nameWithoutExt + (i++).ToString() + ext);
+                        newFileName = Path.Combine(file.Directory.FullName, nameWithoutExt + (i++).ToString() + ext);
                     }
-                    while (System.IO.File.Exists(bakFileName) || System.IO.Directory.Exists(bakFileName));
-                    return bakFileName;
+                    while (System.IO.File.Exists(newFileName) || System.IO.Directory.Exists(newFileName));
+                    return newFileName;
                 }
                 else
                 {
