@@ -415,18 +415,18 @@ namespace Fences
                                 // watcher for the same drive.
                                 if (!watchers.ContainsKey(driveKey))
                                 {
-                                    FileSystemWatcher fswFence = new FileSystemWatcher(driveKey);
-                                    fswFence.IncludeSubdirectories = true;
+                                    FileSystemWatcher watcher = new FileSystemWatcher(driveKey);
+                                    watcher.IncludeSubdirectories = true;
                                     // Size is watched as well as names. Only Deleted, Renamed and
                                     // Created are handled, though.
-                                    fswFence.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size;
-                                    watchers.Add(driveKey, fswFence); 
+                                    watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size;
+                                    watchers.Add(driveKey, watcher); 
 
-                                    fswFence.Deleted += new FileSystemEventHandler(fsw_Deleted);
-                                    fswFence.Renamed += new RenamedEventHandler(fsw_Renamed);
-                                    fswFence.Created += new FileSystemEventHandler(fsw_Created);
+                                    watcher.Deleted += new FileSystemEventHandler(fsw_Deleted);
+                                    watcher.Renamed += new RenamedEventHandler(fsw_Renamed);
+                                    watcher.Created += new FileSystemEventHandler(fsw_Created);
 
-                                    fswFence.EnableRaisingEvents = true;
+                                    watcher.EnableRaisingEvents = true;
                                 }
                             }
                         }
@@ -804,11 +804,11 @@ namespace Fences
                     {
                         if (created != null && created.Count > 0)
                         {
-                            foreach (CreatedInfo di in created.Values)
+                            foreach (CreatedInfo ci in created.Values)
                             {
-                                if (File.Exists(di.Path) || Directory.Exists(di.Path))
+                                if (File.Exists(ci.Path) || Directory.Exists(ci.Path))
                                 {
-                                    files.Add(di.Path);
+                                    files.Add(ci.Path);
                                 }
                             }
                             created.Clear();
