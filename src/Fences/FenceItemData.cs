@@ -342,7 +342,7 @@ namespace Fences
         /// Fills are drawn first, then the icon and the text, and the borders last so that they sit
         /// on top of the label.
         /// </summary>
-        internal void Paint(Graphics e, Font font, Color foreColor, bool focused, bool faded, int fadeLevel)
+        internal void Paint(Graphics g, Font font, Color foreColor, bool focused, bool faded, int fadeLevel)
         {
             if (highlight || this.Selected)
             {
@@ -353,7 +353,7 @@ namespace Fences
                     Color fillColor = GraphicsUtils.GetColor(focused ? selectedColor : selectedNotFocusedColor, faded, fadeLevel);
                     using (Brush br = new SolidBrush(fillColor))
                     {
-                        e.FillPath(br, path);
+                        g.FillPath(br, path);
                     }
                 }
                 if (highlight)
@@ -361,7 +361,7 @@ namespace Fences
                     Color fillColor = GraphicsUtils.GetColor(highlightColor, faded, fadeLevel);
                     using (Brush br = new SolidBrush(fillColor))
                     {
-                        e.FillPath(br, path);
+                        g.FillPath(br, path);
                     }
                 }
             }
@@ -378,7 +378,7 @@ namespace Fences
                     {
                         attributes.SetColorMatrix(matrix);
 
-                        e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                        g.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
                     }
                 }
                 else
@@ -393,11 +393,11 @@ namespace Fences
                         {
                             attributes.SetColorMatrix(matrix);
 
-                            e.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
+                            g.DrawImage(icoBmp, iconRect, 0, 0, icoBmp.Width, icoBmp.Height, GraphicsUnit.Pixel, attributes);
                         }
                     }
                     else
-                        e.DrawImage(icoBmp, iconRect);
+                        g.DrawImage(icoBmp, iconRect);
                 }
             }
 
@@ -411,12 +411,12 @@ namespace Fences
                         // Hidden labels are always drawn faded, at a level of at most 80.
                         int fd = fadeLevel > 80 ? 80 : fadeLevel;
                         Color c = GraphicsUtils.GetColor(foreColor, true, fd);
-                        GraphicsUtils.DrawText(e, txt, textRect, font, c, this.sf);
+                        GraphicsUtils.DrawText(g, txt, textRect, font, c, this.sf);
                     }
                     else
                     {
                         Color c = GraphicsUtils.GetColor(foreColor, faded, fadeLevel);
-                        GraphicsUtils.DrawText(e, txt, textRect, font, c, this.sf);
+                        GraphicsUtils.DrawText(g, txt, textRect, font, c, this.sf);
                     }
 
                 }
@@ -428,12 +428,12 @@ namespace Fences
                     Color borderColor = GraphicsUtils.GetColor(focused ? selectedBorderColor : selectedNotFocusedBorderColor, faded, fadeLevel);
                     using (Pen pen = new Pen(borderColor))
                     {
-                        e.DrawPath(pen, this.path);
+                        g.DrawPath(pen, this.path);
                     }
                 }
                 if (highlight)
                 {
-                    e.DrawPath(Pens.Snow, this.path);
+                    g.DrawPath(Pens.Snow, this.path);
                 }
             }
         }
@@ -507,8 +507,7 @@ namespace Fences
         {
             get
             {
-                if (itemObj != null) return itemObj;
-                else return null;
+                return itemObj;
             }
         }
         #endregion
