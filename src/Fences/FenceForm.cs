@@ -355,15 +355,15 @@ namespace Fences
 
         #region Overrides
 
-        protected override void OnPaintContect(Graphics e)
+        protected override void OnPaintContect(Graphics g)
         {
-            GraphicsState state = e.Save();
-            e.TranslateTransform(0, -vScroll.Value);
+            GraphicsState state = g.Save();
+            g.TranslateTransform(0, -vScroll.Value);
             foreach (FenceItemData item in items)
             {
-                item.Paint(e, Font, ForeColor, Focused, ShouldFade, currentFadeLevel);
+                item.Paint(g, Font, ForeColor, Focused, ShouldFade, currentFadeLevel);
             }
-            e.Restore(state);
+            g.Restore(state);
         }
 
         protected override void OnResize(EventArgs e)

@@ -35,7 +35,7 @@ namespace Fences
             vScroll.Visible = true;
             vScroll.ValueChanged += new ScollValueChangeEventHandler(vScroll_ValueChanged);
             AddChildsPaintHandlers(this);
-            tmp = this.Text;
+            initialText = this.Text;
         }
 
 		#region base properties
@@ -232,8 +232,7 @@ namespace Fences
                     else
                     {
                         // straight to that point
-                        int newValue = vScroll.GetValueByPosition(e.Location);
-                        vScroll.Value = newValue;
+                        vScroll.Value = vScroll.GetValueByPosition(e.Location);
                     }
                 }
                 // This is the baseline for the pan and move deltas, set on every left press.
@@ -744,13 +743,11 @@ namespace Fences
         }
         private void colorChooser_ColorChanged(object sender, Color c)
         {
-            ColorChooser cc = sender as ColorChooser;
             BackColor = c;
             PaintWindow();
         }
         private void titleBackColor_ColorChanged(object sender, Color c)
         {
-            ColorChooser cc = sender as ColorChooser;
             titleBackColor = c;
             PaintWindow();
         }
@@ -809,9 +806,8 @@ namespace Fences
         private void tmrShakeDelay_Tick(object sender, EventArgs e)
         {
             tmrShakeDelay.Enabled = false;
-            // The literal 6 matches numShakesForTrigger; both must change together. The path may
-            // have been reset between arming and this tick.
-            if (shakePath.Count < 6)
+            // The path may have been reset between arming and this tick.
+            if (shakePath.Count < numShakesForTrigger)
             {
                 return;
             }
@@ -984,10 +980,10 @@ namespace Fences
 
         /// <summary>
 		/// Event part of the  hermetic content painting. this is the abstract event for so. 
-        /// Use e.Graphics for drawing in the conetnt area as a whole.
+        /// Use g for drawing in the conetnt area as a whole.
         /// </summary>
-        /// <param name="e">graphics</param>
-        protected virtual void OnPaintContect(Graphics e)
+        /// <param name="g">graphics</param>
+        protected virtual void OnPaintContect(Graphics g)
         {
         }
 		protected virtual void OnLocationChangedCompleted()
@@ -1555,7 +1551,7 @@ namespace Fences
                 return this.RectangleToScreen(this.ClientRectangle);
             }
         }
-        private string tmp = "";
+        private string initialText = "";
         private Rectangle theRectangle = Rectangle.Empty;
         private Bitmap lastBitmap = null;
 
@@ -1817,7 +1813,6 @@ namespace Fences
 				, cornerRadius
 				, 0f
             );
-            Rectangle rectangle = this.ClientRectangle;
 		}
         /// <summary>
         /// Paints the tile bar.
@@ -1863,17 +1858,15 @@ namespace Fences
 					sf.FormatFlags |= StringFormatFlags.NoWrap;
 
 
-					string txtToDraw = Text;
-
 					// The caption is centred on the full title width as a single line with an
 					// ellipsis, in the faded colour.
-					Color capitalForeColor = GraphicsUtils.GetColor(titleForeColor, shouldFade, currentFadeLevel);
+					Color captionForeColor = GraphicsUtils.GetColor(titleForeColor, shouldFade, currentFadeLevel);
 					GraphicsUtils.DrawTextByGraphics(
 						gr
-						, txtToDraw
+						, Text
 						, titleRect
 						, SystemFonts.CaptionFont
-						, capitalForeColor
+						, captionForeColor
 						, sf);
 				}
             }
@@ -1950,18 +1943,18 @@ namespace Fences
         {
             // ColorChanged previews live. Cancelling restores the previous colour.
             Color prevColor = this.BackColor;
-            ColorChooser msg = new ColorChooser();
-            msg.ColorChanged += this.colorChooser_ColorChanged;
-            msg.Color = prevColor;
-            if (msg.ShowDialog() == DialogResult.OK)
+            ColorChooser colorChooser = new ColorChooser();
+            colorChooser.ColorChanged += this.colorChooser_ColorChanged;
+            colorChooser.Color = prevColor;
+            if (colorChooser.ShowDialog() == DialogResult.OK)
             {
-                BackColor = msg.Color;
+                BackColor = colorChooser.Color;
             }
             else
             {
                 BackColor = prevColor;
             }
-            msg.Dispose();
+            colorChooser.Dispose();
             PaintWindow();
         }
         /// <summary>
@@ -1970,18 +1963,18 @@ namespace Fences
         private void OnSetTitleColor()
         {
             Color prevColor = titleBackColor;
-            ColorChooser msg = new ColorChooser();
-            msg.ColorChanged += this.titleBackColor_ColorChanged;
-            msg.Color = prevColor;
-            if (msg.ShowDialog() == DialogResult.OK)
+            ColorChooser colorChooser = new ColorChooser();
+            colorChooser.ColorChanged += this.titleBackColor_ColorChanged;
+            colorChooser.Color = prevColor;
+            if (colorChooser.ShowDialog() == DialogResult.OK)
             {
-                titleBackColor = msg.Color;
+                titleBackColor = colorChooser.Color;
             }
             else
             {
                 titleBackColor = prevColor;
             }
-            msg.Dispose();
+            colorChooser.Dispose();
 
             PaintWindow();
         }
