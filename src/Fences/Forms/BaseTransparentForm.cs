@@ -96,7 +96,7 @@ namespace Fences.Forms
   protected override void OnResize(EventArgs e)
   {
    // The path is rebuilt before painting so the fill and border follow the new size.
-   windowPath = GraphicsUtils.GetRoundedRectangle((RectangleF)ClientRectangle, 0);
+   windowPath = GraphicsUtils.GetRoundedRectangle(ClientRectangle, 0);
    base.OnResize(e);
    PaintWindow();
   }

@@ -17,7 +17,7 @@ namespace Fences.Forms
         /// This event is raised when the selected page is changed.
         /// </summary>
         public event SelectedPageChangedEventHandler SelectedPageChanged;
-        private List<Rectangle> pages = new List<Rectangle>();
+        private List<Rectangle> pageRects = new List<Rectangle>();
         private int numPages = 1;
         private int pageButtonSize = 15;
         private int selectedPageButtonSize = 20;
@@ -32,7 +32,6 @@ namespace Fences.Forms
             InitializeComponent();
         }
 
-        // Property: CurrentPage
         public int CurrentPage
         {
             get
@@ -85,7 +84,7 @@ namespace Fences.Forms
             int width = numPages * (pageButtonSize + pageButtonMargin) - pageButtonMargin;
             int x = (this.Width - width) / 2;
 
-            pages.Clear();
+            pageRects.Clear();
             for (int i = 0; i < numPages; i++)
             {
                 Size size = ((i == CurrentPage) ? new Size(selectedPageButtonSize, selectedPageButtonSize) : new Size(pageButtonSize, pageButtonSize));
@@ -95,7 +94,7 @@ namespace Fences.Forms
                 // The next dot starts after this one's actual right edge, so spacing stays
                 // pageButtonMargin whatever the dot sizes.
                 x = rect.Right + pageButtonMargin;
-                pages.Add(rect);
+                pageRects.Add(rect);
             }
         }
 
@@ -129,14 +128,13 @@ namespace Fences.Forms
         }
 
 
-        // Method: OnMouseMove
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
             Cursor newCursor = Cursors.Default;
-            for (int i = 0; i < this.pages.Count; i++)
+            for (int i = 0; i < this.pageRects.Count; i++)
             {
-                if (GraphicsUtils.IsPointIn(e.Location, this.pages[i]))
+                if (GraphicsUtils.IsPointIn(e.Location, this.pageRects[i]))
                 {
                     // Cursor changes when mouse is over item
                     newCursor = Cursors.Hand;
@@ -146,13 +144,12 @@ namespace Fences.Forms
             this.Cursor = newCursor;
         }
 
-        // Method: OnMouseDown
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            for (int i = 0; i < this.pages.Count; i++)
+            for (int i = 0; i < this.pageRects.Count; i++)
             {
-                if (GraphicsUtils.IsPointIn(e.Location, this.pages[i]))
+                if (GraphicsUtils.IsPointIn(e.Location, this.pageRects[i]))
                 {
                     // Selected page
                     this.CurrentPage = i;
@@ -161,7 +158,6 @@ namespace Fences.Forms
             }
         }
 
-        // Method: PaintEx
         protected override void PaintEx(Graphics gr, Rectangle rect)
         {
             if (this.WindowState != FormWindowState.Minimized)
@@ -198,17 +194,17 @@ namespace Fences.Forms
                 }
                 // The selected dot gets a brighter fill plus a grey outline so it stands out
                 // against the near-transparent background.
-                for (int i = 0; i < this.pages.Count; i++)
+                for (int i = 0; i < this.pageRects.Count; i++)
                 {
                     using (Brush brush = new SolidBrush(((i == this.currentPage) ? this.selectedButtonColor : this.buttonColor)))
                     {
-                        gr.FillEllipse(brush, this.pages[i]);
+                        gr.FillEllipse(brush, this.pageRects[i]);
                     }
                     if (i == CurrentPage) 
                     {
                         using (Pen pen = new Pen(Color.FromArgb(100, 100, 100), 2.0f))
                         {
-                            gr.DrawEllipse(pen, pages[i]);
+                            gr.DrawEllipse(pen, pageRects[i]);
                         }
                     }
 
