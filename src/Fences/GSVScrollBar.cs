@@ -128,13 +128,12 @@ namespace Fences
             if (rectBody.Width > 0 && rectBody.Height > 0 && this.InvisibleHeight > 0)
             {
                 int beginHeightMinValue = 20;
-                Color backColor = scrollBaseBackColor;
                 rectangle = new Rectangle(
                              rectBody.Right - vScrollWidth,
                              rectBody.Top,
                              vScrollWidth,
                              rectBody.Height);
-                using (Brush b = new SolidBrush(backColor))
+                using (Brush b = new SolidBrush(scrollBaseBackColor))
                 {
                     g.FillRectangle(b, rectangle);
 
@@ -152,8 +151,7 @@ namespace Fences
                 int rectScrollHeight = rectangle.Height - topBottomMargin * 2;
                 this.rectScroll = new Rectangle(rectScrollX, rectScrollY, scrollWidth, rectScrollHeight);
 
-                Color scrollbackColor = scrollBackColor;
-                using (Brush b = new SolidBrush(scrollbackColor))
+                using (Brush b = new SolidBrush(scrollBackColor))
                 {
                     g.FillRectangle(b, rectScroll);
                 }
@@ -188,7 +186,6 @@ namespace Fences
                          scrollWidth,
                          beginHeight);
 
-                    Color scrollColor = this.scrollColor;
                     using (Brush b = new SolidBrush(scrollColor))
                     {
                         g.FillRectangle(b, rectScrollInner);
