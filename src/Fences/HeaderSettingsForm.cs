@@ -45,7 +45,7 @@ namespace Fences
 
             if (e.X >= rect.X && e.X <= rect.Right && e.Y >= rect.Y && e.Y <= rect.Bottom)
             {
-                panel1_Click(this, EventArgs.Empty);
+                panelColor_Click(this, EventArgs.Empty);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Fences
             }
         }
 
-        private void panel1_Click(object sender, EventArgs e)
+        private void panelColor_Click(object sender, EventArgs e)
         {
             // Live preview changes TextColor while the chooser is open, so a cancel must put back
             // the color captured here.
@@ -119,7 +119,7 @@ namespace Fences
 
         #region Events
 
-        public new event ColorChangeEventHandler ColorChanged;
+        public event ColorChangeEventHandler ColorChanged;
 
         #endregion
 
