@@ -16,9 +16,9 @@ namespace Fences
             int value2 = 0;
 
             if (obj1 != null && obj1.FenceItem != null)
-                value1 = ((FenceItemData)obj1).FenceItem.ActivationCount;
+                value1 = obj1.FenceItem.ActivationCount;
             if (obj2 != null && obj2.FenceItem != null)
-                value2 = ((FenceItemData)obj2).FenceItem.ActivationCount;
+                value2 = obj2.FenceItem.ActivationCount;
 
             // Arguments are swapped so higher counts come first.
             return value2.CompareTo(value1);            
