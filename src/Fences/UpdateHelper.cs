@@ -117,8 +117,7 @@ namespace Fences
 
         private Fences.WSUpdater.WSResultOfVersionInfo GetNewVersion()
         {
-            Fences.WSUpdater.WSResultOfVersionInfo result = GetVersionInfo();
-            return result;
+            return GetVersionInfo();
         }
 
         /// <summary>
@@ -195,7 +194,7 @@ namespace Fences
                                 FileInfo fileInfo = new FileInfo(path);
 
                                 debugInfo += Environment.NewLine + "strating updater";
-                                PELNEVAN.Infra.AutoUpdate.Updater up =
+                                PELNEVAN.Infra.AutoUpdate.Updater updater =
                                     new PELNEVAN.Infra.AutoUpdate.Updater(Utils.GetDataFolder(),
                                     fileInfo.FullName, GetEnvironmentInfo().ApplicationId, userMode);
                                 
@@ -203,7 +202,7 @@ namespace Fences
                                 // DoUpdate return value: above 0 means files were updated, 0 means
                                 // nothing to update, below 0 is turned into an exception so that
                                 // UpdateError is raised.
-                                int r = up.DoUpdate(result.Data, out message);
+                                int r = updater.DoUpdate(result.Data, out message);
 
                                 if (r > 0)
                                 {

@@ -7,9 +7,9 @@ namespace Fences
         where T : new()
     {
         /// <summary>
-        /// Total number of attempts, including the first one, not the number of extra retries.
+        /// Total number of attempts, including the first one.
         /// </summary>
-        internal static int NUM_OF_RETRIES = 2;
+        internal static int NUM_OF_ATTEMPTS = 2;
         
         protected abstract T InvokeMethod();
 
@@ -18,13 +18,13 @@ namespace Fences
         public T Result { get; private set; }
 
         /// <summary>
-        /// Calls InvokeMethod up to NUM_OF_RETRIES times. InvokeCompleted is raised exactly once on
+        /// Calls InvokeMethod up to NUM_OF_ATTEMPTS times. InvokeCompleted is raised exactly once on
         /// every path. Result is set only when a reply arrives that is not a session-ended reply.
         /// </summary>
         public void Invoke()
         {
             
-            int i = NUM_OF_RETRIES;
+            int i = NUM_OF_ATTEMPTS;
             // i is decremented as it is tested, so inside the body i is the number of attempts
             // still left. With 2 attempts, i is 1 on the first pass and 0 on the last.
             while (i-- > 0)
@@ -192,8 +192,8 @@ namespace Fences
         {
             // This variant sends the environment info as a serialized string instead of a typed
             // object.
-            string old = Common.SerializeObjectToString(EnvironmentInfo);
-            return UpdateHelper.Inst.WS.GetVersionInfo2(old);
+            string serializedInfo = Common.SerializeObjectToString(EnvironmentInfo);
+            return UpdateHelper.Inst.WS.GetVersionInfo2(serializedInfo);
         }
     }
 }
