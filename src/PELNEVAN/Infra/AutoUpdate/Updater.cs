@@ -107,8 +107,7 @@ namespace PELNEVAN.Infra.AutoUpdate
                     this.WriteToLog(files.Length + " to copy.");
                     this.backupDirPath = Path.Combine(this.baseBackupDirPath, DateTime.Now.ToString("ddMMyyyy-HHmmss"));
                     this.CreateBackup(fileToBackup.ToArray());
-                    string updateTempForlder = sourceFolder.FullName;
-                    ret = DoUpdate(files, updateTempForlder);
+                    ret = DoUpdate(files, sourceFolder.FullName);
                     RemoveBackupFiles(this.dirPath);
                 }
                 else
@@ -156,7 +155,7 @@ namespace PELNEVAN.Infra.AutoUpdate
             return result;
         }
 
-        internal static FileInfo[] GetFiles(VersionInfo ui,DirectoryInfo destinationPath, DirectoryInfo backupFolder, out List<System.IO.FileInfo> filesToBackup, string applicationId, bool userMode)
+        internal static FileInfo[] GetFiles(VersionInfo ui,DirectoryInfo destinationPath, DirectoryInfo downloadFolder, out List<System.IO.FileInfo> filesToBackup, string applicationId, bool userMode)
         {
             filesToBackup = new List<FileInfo>();
             try
@@ -186,7 +185,7 @@ namespace PELNEVAN.Infra.AutoUpdate
                         }
                     }
 
-                    return GetNewVersionFiles(ui.SourceURL, newVersionFilesToDownload.ToArray(), backupFolder, applicationId, userMode);
+                    return GetNewVersionFiles(ui.SourceURL, newVersionFilesToDownload.ToArray(), downloadFolder, applicationId, userMode);
                 }
             }
             catch (Exception exp)
