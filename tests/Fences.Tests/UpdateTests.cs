@@ -236,9 +236,9 @@ namespace Fences.Tests
             try
             {
                 string url = "ftp://127.0.0.1:" + ftpPort;
-                Assert.False(PELNEVAN.Infra.IO.File.DirectoryExitFTP(url + "/a", "user", "secret"));
+                Assert.False(PELNEVAN.Infra.IO.File.DirectoryExistsFTP(url + "/a", "user", "secret"));
                 Assert.Equal(FtpStatusCode.PathnameCreated, PELNEVAN.Infra.IO.File.MakeDirectoryFTP(url + "/a", "user", "secret"));
-                Assert.True(PELNEVAN.Infra.IO.File.DirectoryExitFTP(url + "/a", "user", "secret"));
+                Assert.True(PELNEVAN.Infra.IO.File.DirectoryExistsFTP(url + "/a", "user", "secret"));
 
                 PELNEVAN.Infra.IO.File.UploadFileFTP(url, "a/b", "up.dll", local, "user", "secret");
                 Assert.Equal(Md5(local), Md5(Path.Combine(ftpRoot, "a", "b", "up.dll")));

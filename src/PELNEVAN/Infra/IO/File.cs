@@ -12,7 +12,7 @@ namespace PELNEVAN.Infra.IO
         /// Probes by listing the directory. A data-transfer status means it exists. FTP 550
         /// (ActionNotTakenFileUnavailable) means it does not. Every other failure is rethrown.
         /// </summary>
-        public static bool DirectoryExitFTP(string ftpurl, string userName, string password)
+        public static bool DirectoryExistsFTP(string ftpurl, string userName, string password)
         {
             FtpWebResponse ftpStream = null;
 
@@ -53,7 +53,7 @@ namespace PELNEVAN.Infra.IO
         {
             try
             {
-                if (!DirectoryExitFTP(ftpurl, userName, password))
+                if (!DirectoryExistsFTP(ftpurl, userName, password))
                 {
                     FtpWebRequest request = (FtpWebRequest)WebRequest.Create(ftpurl);
                     request.Method = WebRequestMethods.Ftp.MakeDirectory;
@@ -130,10 +130,8 @@ namespace PELNEVAN.Infra.IO
         /// </summary>
         public static void UploadFileHttp(string filePath, string urlFilePath)
         {
-            string file = filePath;
-
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(urlFilePath);
-            BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(file));
+            BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(filePath));
             byte[] buffer = reader.ReadBytes((int)reader.BaseStream.Length);
             reader.Close();
 
@@ -220,9 +218,6 @@ namespace PELNEVAN.Infra.IO
             System.Net.WebRequest wrFileRequest;
             System.Net.WebResponse wrFileResponse = null;
 
-
-            System.IO.Stream objStreamReceive;
-
             try
             {
                 wrFileRequest = System.Net.WebRequest.Create(strURL);
@@ -230,9 +225,7 @@ namespace PELNEVAN.Infra.IO
                 ((HttpWebRequest)wrFileRequest).UserAgent = "PELNEVAN-SolutionsRobot/1.0 (compatible; https://www.vendor.example)";
 
                 wrFileResponse = wrFileRequest.GetResponse();
-                objStreamReceive = wrFileResponse.GetResponseStream();
-
-                return objStreamReceive;
+                return wrFileResponse.GetResponseStream();
             }
             catch (Exception ex)
             {
