@@ -293,13 +293,13 @@ namespace AutoProxy
             string proxyEnable = RegistryUtils.GetValue(INTERNET_SETTINGS_KEY, "ProxyEnable");
             if (proxyEnable == "1")
             {
-                proxyEnable = RegistryUtils.GetValue(INTERNET_SETTINGS_KEY, "ProxyServer");
-                if (proxyEnable != null)
+                string proxyServer = RegistryUtils.GetValue(INTERNET_SETTINGS_KEY, "ProxyServer");
+                if (proxyServer != null)
                 {
                     string server = "";
                     int port = 80;
 
-                    string[] ss = proxyEnable.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] ss = proxyServer.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                     if (ss.Length > 0)
                         server = ss[0];
 
@@ -410,7 +410,7 @@ namespace AutoProxy
             try
             {
                 Console.WriteLine("***************************************************");
-                ip = GetNetworkAdpater();
+                ip = GetAdapterAddress();
                 if (ip == null)
                 {
                     ip = IPAddress.Parse("127.0.0.1");
@@ -446,7 +446,7 @@ namespace AutoProxy
         /// Returns a private IPv4 address from an up adapter that is not loopback or tunnel, or
         /// null.
         /// </summary>
-        private static IPAddress GetNetworkAdpater()
+        private static IPAddress GetAdapterAddress()
         {
             IPAddress retValue = null;
 

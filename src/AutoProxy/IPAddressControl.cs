@@ -38,7 +38,7 @@ namespace AutoProxy
             }
             set
             {
-                bool err = false;
+                bool valid = false;
                 if (value != null && value.Length > 0)
                 {
                     // Empty parts are dropped, so "10..1.2.3" reads as 10, 1, 2, 3 and is
@@ -48,34 +48,34 @@ namespace AutoProxy
                     {
                         try
                         {
-                            int ran = Convert.ToInt32(vaules[0]);
-                            if (ran >= txtA.MinimumValue && ran <= txtA.MaximumValue)
-                                txtA.Text = ran.ToString();
+                            int octet = Convert.ToInt32(vaules[0]);
+                            if (octet >= txtA.MinimumValue && octet <= txtA.MaximumValue)
+                                txtA.Text = octet.ToString();
                             else
                                 throw new ApplicationException();
 
 
-                            ran = Convert.ToInt32(vaules[1]);
-                            if (ran >= txtB.MinimumValue && ran <= txtB.MaximumValue)
-                                txtB.Text = ran.ToString();
+                            octet = Convert.ToInt32(vaules[1]);
+                            if (octet >= txtB.MinimumValue && octet <= txtB.MaximumValue)
+                                txtB.Text = octet.ToString();
                             else
                                 throw new ApplicationException();
 
-                            ran = Convert.ToInt32(vaules[2]);
-                            if (ran >= txtC.MinimumValue && ran <= txtC.MaximumValue)
-                                txtC.Text = ran.ToString();
+                            octet = Convert.ToInt32(vaules[2]);
+                            if (octet >= txtC.MinimumValue && octet <= txtC.MaximumValue)
+                                txtC.Text = octet.ToString();
                             else
                                 throw new ApplicationException();
 
 
-                            ran = Convert.ToInt32(vaules[3]);
-                            if (ran >= txtD.MinimumValue && ran <= txtD.MaximumValue)
-                                txtD.Text = ran.ToString();
+                            octet = Convert.ToInt32(vaules[3]);
+                            if (octet >= txtD.MinimumValue && octet <= txtD.MaximumValue)
+                                txtD.Text = octet.ToString();
                             else
                                 throw new ApplicationException();
 
                             // Reached only when all four octets were accepted.
-                            err = true;
+                            valid = true;
 
                         }
                         catch (Exception) { }
@@ -84,7 +84,7 @@ namespace AutoProxy
 
                 // Null, empty or rejected input clears all four boxes, including any already
                 // filled above.
-                if (!err)
+                if (!valid)
                     ResetValues();
             }
         }

@@ -41,8 +41,6 @@ namespace AutoProxy {
         public void Ping() {
             try {
                 using (Ping ping = new System.Net.NetworkInformation.Ping()) {
-                    PingOptions options = new PingOptions();
-
                     string hostNameOrAddress = proxy.Name;
 
                     // Waits at most 500 ms; a timeout or any exception leaves IsAlive false and
