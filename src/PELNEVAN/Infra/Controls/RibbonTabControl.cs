@@ -782,16 +782,16 @@ namespace PELNEVAN.Infra.Controls
         {
             if (item != null)
             {
-                int num = items.IndexOf(item);
+                int index = items.IndexOf(item);
 
-                // num > 0 keeps a sole item from indexing -1.
-                if (items.Count - 1 == num && num > 0)
+                // index > 0 keeps a sole item from indexing -1.
+                if (items.Count - 1 == index && index > 0)
                 {
-                    items[num - 1].Selected = true;
+                    items[index - 1].Selected = true;
                 }
-                else if (items.Count - 1 > num)
+                else if (items.Count - 1 > index)
                 {
-                    items[num + 1].Selected = true;
+                    items[index + 1].Selected = true;
                 }
                 else if (items.Count > 1)
                 {

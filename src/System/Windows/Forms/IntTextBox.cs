@@ -16,9 +16,9 @@ namespace System.Windows.Forms
             set { leaveOnMaxLength = value; }
         }
 
-        private bool ap = false;
+        private bool allowNegative = false;
 
-        public bool AllowNegative { get => ap; set => ap = value; }
+        public bool AllowNegative { get => allowNegative; set => allowNegative = value; }
 
         private int maximumValue = Int32.MaxValue;
         /// <summary>
