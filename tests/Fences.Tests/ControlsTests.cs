@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using AutoProxy;
 using PELNEVAN.Infra.Controls;
@@ -26,7 +25,7 @@ namespace Fences.Tests
             tabs.SelectedTab = first;
             tabs.Refresh();
 
-            Rectangle secondTab = (Rectangle)typeof(RibbonTabItem).GetProperty("Rect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(second);
+            Rectangle secondTab = second.Rect;
             FenceFormTests.Mouse(tabs, "OnMouseDown", MouseButtons.Left, new Point(secondTab.X + 5, secondTab.Y + 5));
             tabs.Refresh();
 

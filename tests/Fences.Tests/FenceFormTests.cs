@@ -288,7 +288,7 @@ namespace Fences.Tests
             Mouse(child, "OnMouseDown", MouseButtons.Left, new Point(100, 15));
             Cursor.Position = new Point(target.Left + 100, target.Top + 60);
             Mouse(child, "OnMouseMove", MouseButtons.Left, new Point(150, 20));
-            Assert.True(WaitFor(() => (bool)typeof(TransparentForm).GetProperty("CanBeDropped", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(child)));
+            Assert.True(WaitFor(() => child.CanBeDropped));
             Mouse(child, "OnMouseUp", MouseButtons.Left, new Point(150, 20));
 
             Assert.False(child.Visible);
