@@ -347,9 +347,6 @@ namespace Fences
         /// </summary>
         public List<FenceWrapper> CreateFences()
         {      
-            TransparentForm tmp = new TransparentForm();
-            tmp.Dispose();
-
             Organize();
             List<FenceWrapper> fencesList = new List<FenceWrapper>();
             foreach (FenceFolder fenceFolder in FolderTypes)
